@@ -159,7 +159,7 @@ namespace HealthyPlusService
             // Name is the UTC weekday, date and time to the second, then the user id, a random
             // number in 0..9999998 and the extension, so two saves by one user in the same second
             // only differ by the random part.
-            var path = folderPath + "\\" + DateTime.UtcNow.ToString("dddd,dd-MMMM-yyyyTHH-mm-ss") + "." + clinicUserId + "." + random.Next(0, 9999999).ToString() + "." + extension;
+            var path = folderPath + System.IO.Path.DirectorySeparatorChar + DateTime.UtcNow.ToString("dddd,dd-MMMM-yyyyTHH-mm-ss") + "." + clinicUserId + "." + random.Next(0, 9999999).ToString() + "." + extension;
             return path;
         }
 
