@@ -24,6 +24,7 @@ while (true)
 async Task Serve(TcpClient client)
 {
     using var stream = client.GetStream();
+    var writer = new BinaryWriter(new BufferedStream(stream));
     var header = new byte[16];
     while (true)
     {
@@ -45,7 +46,6 @@ async Task Serve(TcpClient client)
                     documents.Add(Read(body, doc));
         }
         var reply = Run(command, documents).ToBson();
-        var writer = new BinaryWriter(new BufferedStream(stream));
         writer.Write(16 + (query ? 20 : 5) + reply.Length);
         writer.Write(0);
         writer.Write(BitConverter.ToInt32(header, 4));
