@@ -47,7 +47,7 @@ namespace HealthyPlusService.Tests
             var service = Service(Server);
             await service.RequestLog("user-2", "Sms", new HttpResponseMessage(), "/send");
             await service.RequestLog(3, "user-3", "Sms", new HttpResponseMessage(), "/send", new StringContent("{}"));
-            var logs = new MongoClient(Server).GetDatabase(settings.DatabaseName).GetCollection<BsonDocument>("HttpClientRequestLog");
+            var logs = service.serviceErrorLog.Database.GetCollection<BsonDocument>("HttpClientRequestLog");
             var stored = (await logs.Find(new BsonDocument()).ToListAsync()).Select(l => $"{l["UserId"]} {l["ClinicId"]} '{l["JsonContent"]}' {l["StatusCode"]}");
             Assert.Equal(new[] { "user-2 BsonNull '' 200", "user-3 3 '{}' 200" }, stored);
         }
