@@ -155,12 +155,10 @@ namespace HealthyPlusService
             string folderPath = System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "wwwroot", clinicId.ToString(), type);
             if (!System.IO.Directory.Exists(folderPath))
                 System.IO.Directory.CreateDirectory(folderPath);
-            var random = new Random();
             // Name is the UTC weekday, date and time to the second, then the user id, a random
             // number in 0..9999998 and the extension, so two saves by one user in the same second
             // only differ by the random part.
-            var path = folderPath + System.IO.Path.DirectorySeparatorChar + DateTime.UtcNow.ToString("dddd,dd-MMMM-yyyyTHH-mm-ss") + "." + clinicUserId + "." + random.Next(0, 9999999).ToString() + "." + extension;
-            return path;
+            return folderPath + System.IO.Path.DirectorySeparatorChar + DateTime.UtcNow.ToString("dddd,dd-MMMM-yyyyTHH-mm-ss") + "." + clinicUserId + "." + new Random().Next(0, 9999999) + "." + extension;
         }
 
     }
